@@ -58,5 +58,44 @@ namespace BridaRel.Tests
       Assert.Equal(new byte[] { 0x92, 3, 193 }, new ArraySegment<byte>(jumboFrame, 0, 3));
       Assert.Equal(BitConverter.GetBytes(Crc32.Compute(jumboFrame, 1028)), new ArraySegment<byte>(jumboFrame, 1028, 4));
     }
+
+    [Fact]
+    public void RefusedFlashWriteStopsTheTransferAndNamesTheFailure()
+    {
+      RecordingCom com = new RecordingCom();
+      com.Replies.Enqueue(RecordingCom.Reply(0, 0));
+      com.Replies.Enqueue(RecordingCom.Reply(0, 3));
+
+      ArgumentException ex = Assert.Throws<ArgumentException>(() => new TalrolorRS02(com).UpdateFirmware(new byte[2500]));
+
+      Assert.Contains("RxFs = 0x03", ex.Message);
+      Assert.Contains("Write failure", ex.Message);
+      Assert.Equal(2, com.Sent.Count);
+      Assert.Equal(new byte[] { 0x92, 1, 80, 0xE8, 0x03, 0, 0, 0xE8, 0x03 }, new ArraySegment<byte>(com.Sent[1], 0, 9));
+    }
+
+    [Fact]
+    public void RefusedCommandThrowsWithItsStatuses()
+    {
+      RecordingCom com = new RecordingCom();
+      com.Replies.Enqueue(RecordingCom.Reply(0x01, 0x02));
+
+      ArgumentException ex = Assert.Throws<ArgumentException>(() => new TalrolorRS02(com).GetIdentity());
+
+      Assert.StartsWith("Error GetIdentity : RxPS = 0x01 - RxFs = 0x02", ex.Message);
+    }
+
+    [Fact]
+    public void RefusedVersionSelectKeepsThatVersionsDefaults()
+    {
+      RecordingCom com = new RecordingCom();
+      com.Replies.Enqueue(RecordingCom.Reply(0, 4));
+
+      DeviceVersions versions = new TalrolorRS02(com).GetVersions();
+
+      Assert.Equal(0xFF, versions.Firmware.Major);
+      Assert.Equal(0, versions.DeviceLib.Major);
+      Assert.Equal(5, com.Sent.Count);
+    }
   }
 }
