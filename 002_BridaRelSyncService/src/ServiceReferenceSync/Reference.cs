@@ -121,4 +121,48 @@ namespace BridaRel.SyncService.ServiceReferenceSync {
         [System.ServiceModel.FaultContractAttribute(typeof(BridaRel.SyncService.ServiceReferenceSync.TechnicalFault), Action="http://tempuri.org/IServiceSync/SetRemoteScriptResultTechnicalFaultFault", Name="TechnicalFault", Namespace="http://schemas.datacontract.org/2004/07/BridaRel.WCF.Exception")]
         int SetRemoteScriptResult(string SerialNumber, byte[] Data);
     }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public interface IServiceSyncChannel : BridaRel.SyncService.ServiceReferenceSync.IServiceSync, System.ServiceModel.IClientChannel {
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class ServiceSyncClient : System.ServiceModel.ClientBase<BridaRel.SyncService.ServiceReferenceSync.IServiceSync>, BridaRel.SyncService.ServiceReferenceSync.IServiceSync {
+        
+        public ServiceSyncClient() {
+        }
+        
+        public int InitRemoteSyncProcess(out string RemoteLinkValidationCode, out bool FirmwareUpdate, out bool DeviceLibUpdate, string SerialNumber, byte ProductFamilyID, byte ProductID, byte ProductOption, byte FirmwareVersionMajor, byte FirmwareVersionMinor, int FirmwareCRC, byte DeviceLibVersionMajor, byte DeviceLibVersionMinor, int DeviceLibCRC, string ComputerOSType, string ComputerOSVersion, byte SyncProgramVersionMajor, byte SyncProgramVersionMinor) {
+            return base.Channel.InitRemoteSyncProcess(out RemoteLinkValidationCode, out FirmwareUpdate, out DeviceLibUpdate, SerialNumber, ProductFamilyID, ProductID, ProductOption, FirmwareVersionMajor, FirmwareVersionMinor, FirmwareCRC, DeviceLibVersionMajor, DeviceLibVersionMinor, DeviceLibCRC, ComputerOSType, ComputerOSVersion, SyncProgramVersionMajor, SyncProgramVersionMinor);
+        }
+        
+        public int CheckRemoteLinkRequestValidation(out bool Validated, string SerialNumber, string RemoteLinkValidationCode) {
+            return base.Channel.CheckRemoteLinkRequestValidation(out Validated, SerialNumber, RemoteLinkValidationCode);
+        }
+        
+        public int GetRemoteFirmware(out byte[] Data, string SerialNumber) {
+            return base.Channel.GetRemoteFirmware(out Data, SerialNumber);
+        }
+        
+        public int GetRemoteDeviceLib(out byte[] Data, string SerialNumber) {
+            return base.Channel.GetRemoteDeviceLib(out Data, SerialNumber);
+        }
+        
+        public int SetRemoteData(string SerialNumber, byte[] LiveRecords) {
+            return base.Channel.SetRemoteData(SerialNumber, LiveRecords);
+        }
+        
+        public int GetRemoteLib(out byte[] Data, string SerialNumber) {
+            return base.Channel.GetRemoteLib(out Data, SerialNumber);
+        }
+        
+        public int GetRemoteScript(out byte[] Data, string SerialNumber) {
+            return base.Channel.GetRemoteScript(out Data, SerialNumber);
+        }
+        
+        public int SetRemoteScriptResult(string SerialNumber, byte[] Data) {
+            return base.Channel.SetRemoteScriptResult(SerialNumber, Data);
+        }
+    }
 }
