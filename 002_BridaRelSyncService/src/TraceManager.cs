@@ -66,8 +66,9 @@ namespace BridaRel.SyncService
     public static void TraceInformation(string message)
     {
       // Goes through the shared "TraceService" source, so output depends on the listeners and
-      // switch level configured for that name.
-      Trace.TraceInformation(message);
+      // switch level configured for that name. TraceEvent rather than TraceSource.TraceInformation,
+      // which Mono's System.dll ships empty.
+      Trace.TraceEvent(TraceEventType.Information, 0, message);
     }
 
     /// <summary>
@@ -77,7 +78,7 @@ namespace BridaRel.SyncService
     /// <param name="args">Message replace element</param>
     public static void TraceInformation(string format, params object[] args)
     {
-      Trace.TraceInformation(format, args);
+      Trace.TraceEvent(TraceEventType.Information, 0, format, args);
     }
 
     /// <summary>

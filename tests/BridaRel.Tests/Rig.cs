@@ -4,6 +4,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Xunit;
+
+// The service tests share the sync server's port, and every test starts programs of its own.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BridaRel.Tests
 {
@@ -82,10 +86,18 @@ namespace BridaRel.Tests
     public Rig(string serialNumber, params string[] liveRecords)
     {
       Directory.CreateDirectory(Dir);
-      Line = new RunningProgram("socat", "pty,raw,echo=0,link=" + PortA + " pty,raw,echo=0,link=" + Path.Combine(Dir, "B"));
-      WaitFor(() => File.Exists(PortA) && File.Exists(Path.Combine(Dir, "B")) ? PortA : null, 10, "socat links");
-      Remote = RunningProgram.Mono("RS02Remote.exe", string.Join(" ", new[] { Path.Combine(Dir, "B"), serialNumber }.Concat(liveRecords.Select(r => "\"" + r + "\""))));
-      Remote.WaitFor("ready");
+      try
+      {
+        Line = new RunningProgram("socat", "pty,raw,echo=0,link=" + PortA + " pty,raw,echo=0,link=" + Path.Combine(Dir, "B"));
+        WaitFor(() => File.Exists(PortA) && File.Exists(Path.Combine(Dir, "B")) ? PortA : null, 10, "socat links");
+        Remote = RunningProgram.Mono("RS02Remote.exe", string.Join(" ", new[] { Path.Combine(Dir, "B"), serialNumber }.Concat(liveRecords.Select(r => "\"" + r + "\""))));
+        Remote.WaitFor("ready");
+      }
+      catch
+      {
+        Dispose();
+        throw;
+      }
     }
 
     public string PortA { get { return Path.Combine(Dir, "A"); } }
@@ -103,8 +115,8 @@ namespace BridaRel.Tests
 
     public virtual void Dispose()
     {
-      Remote.Dispose();
-      Line.Dispose();
+      Remote?.Dispose();
+      Line?.Dispose();
       Directory.Delete(Dir, true);
     }
   }
