@@ -1,7 +1,7 @@
 // Stand-in for WMI (System.Management), which Mono does not implement (not part of the product):
 // only the types and members that the sync service calls.
-// Win32_SerialPort instances are the lines "PNPDeviceID|Name|DeviceID" of the file named by the
-// environment variable WIN32_SERIALPORT_FILE (default: Win32_SerialPort.txt in the current folder).
+// Win32_SerialPort instances are the lines "PNPDeviceID|Name|DeviceID" of the file
+// Win32_SerialPort.txt in the current folder.
 // A query keeps the instances whose PNPDeviceID matches its "PNPDeviceID LIKE '...%'" prefix.
 // An event watcher reads the file every WITHIN seconds of its query and raises a creation event for
 // each new line (__InstanceCreationEvent) or a deletion event for each removed line
@@ -61,10 +61,9 @@ namespace System.Management
     internal static List<string> Win32SerialPorts(string query)
     {
       string prefix = Regex.Match(query, "LIKE '(.*)%'").Groups[1].Value.Replace(@"\\", @"\");
-      string path = Environment.GetEnvironmentVariable("WIN32_SERIALPORT_FILE") ?? "Win32_SerialPort.txt";
-      if (!File.Exists(path))
+      if (!File.Exists("Win32_SerialPort.txt"))
         return new List<string>();
-      return File.ReadAllLines(path)
+      return File.ReadAllLines("Win32_SerialPort.txt")
         .Where(l => l.Split('|').Length == 3 && l.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
         .ToList();
     }
