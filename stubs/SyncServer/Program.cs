@@ -128,14 +128,15 @@ namespace SyncServer
     public int GetRemoteLib(out byte[] Data, string SerialNumber)
     {
       Data = Image("RemoteLib.bin");
-      lock (this)
-      {
-        uint sent;
-        if (Data != null && _remoteLibsSent.TryGetValue(SerialNumber, out sent) && sent == Crc32.Compute(Data, Data.Length))
-          Data = null;
-        else if (Data != null)
-          _remoteLibsSent[SerialNumber] = Crc32.Compute(Data, Data.Length);
-      }
+      if (Data != null)
+        lock (this)
+        {
+          uint crc = Crc32.Compute(Data, Data.Length), sent;
+          if (_remoteLibsSent.TryGetValue(SerialNumber, out sent) && sent == crc)
+            Data = null;
+          else
+            _remoteLibsSent[SerialNumber] = crc;
+        }
       Console.WriteLine("remote lib for {0}: {1} bytes", SerialNumber, Data == null ? 0 : Data.Length);
       return 0;
     }
