@@ -86,8 +86,6 @@ namespace BridaRel.Remote.Sync
         {
             if (!_serialPort.IsOpen)
             {
-                _serialPort = new System.IO.Ports.SerialPort(_serialPort.PortName);
-
                 _serialPort.Open();
                 // Drops stale bytes so that the next first byte read belongs to a fresh reply.
                 _serialPort.DiscardInBuffer();

@@ -54,8 +54,10 @@ namespace BridaRel.SyncService
         private void serviceInstaller_AfterInstall(object sender, InstallEventArgs e)
         {
             // Start the Service that was just installed
-            System.ServiceProcess.ServiceController sc = new System.ServiceProcess.ServiceController(this.serviceInstaller.ServiceName);
-            sc.Start();
+            using (System.ServiceProcess.ServiceController sc = new System.ServiceProcess.ServiceController(this.serviceInstaller.ServiceName))
+            {
+                sc.Start();
+            }
         }
     }
 }

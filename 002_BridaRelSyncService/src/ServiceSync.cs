@@ -159,9 +159,10 @@ namespace BridaRel.SyncService
 		/// </summary>
 		private void FindConnectedDevices()
 		{
-			ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(string.Format("SELECT PNPDeviceID, Name, DeviceID FROM Win32_SerialPort WHERE PNPDeviceID LIKE '{0}%'", USBDeviceIDPrefix));
-			ManagementObjectCollection searchResult = managementObjectSearcher.Get();
+			using (ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(string.Format("SELECT PNPDeviceID, Name, DeviceID FROM Win32_SerialPort WHERE PNPDeviceID LIKE '{0}%'", USBDeviceIDPrefix)))
+			using (ManagementObjectCollection searchResult = managementObjectSearcher.Get())
 			foreach (ManagementObject managementObject in searchResult)
+			using (managementObject)
 			{
 				string deviceID = managementObject.GetPropertyValue("PNPDeviceID") as string;
 				if (IsRS02CompatibleDevice(deviceID))

@@ -14,7 +14,7 @@ using System.Threading;
 
 namespace System.Management
 {
-  public class ManagementBaseObject
+  public class ManagementBaseObject : ComponentModel.Component
   {
     internal readonly Dictionary<string, object> Properties = new Dictionary<string, object>();
 
@@ -35,11 +35,14 @@ namespace System.Management
     }
   }
 
-  public class ManagementObjectCollection : List<ManagementObject>
+  public class ManagementObjectCollection : List<ManagementObject>, IDisposable
   {
+    public void Dispose()
+    {
+    }
   }
 
-  public class ManagementObjectSearcher
+  public class ManagementObjectSearcher : ComponentModel.Component
   {
     readonly string _query;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using BridaRel.Remote.Common;
 using BridaRel.Remote.Sync;
 using Xunit;
@@ -44,6 +45,19 @@ namespace BridaRel.Tests
       MainRecords mainRecords = _remote.GetMainRec();
       Assert.Equal("RS02-0042", mainRecords.DeviceSerialNumber);
       Assert.Equal(5, mainRecords.ProductID);
+    }
+
+    [Fact]
+    public async Task KeepsTheReadTimeoutWhenThePortOpensAfterTheDriver()
+    {
+      _port.ClosePort();
+      TalrolorRS02 remote = new TalrolorRS02(_port);
+      _port.OpenPort();
+      _rig.Remote.Dispose();
+
+      Task<Identity> read = Task.Run(() => remote.GetIdentity());
+      Assert.Same(read, await Task.WhenAny(read, Task.Delay(15000)));
+      await Assert.ThrowsAsync<TimeoutException>(() => read);
     }
 
     [Fact]
