@@ -271,7 +271,7 @@ namespace BridaRel.Remote.Sync
         if (message.Length > 60)
           message = message.Substring(0, 60);
 
-        args.AddRange(Encoding.ASCII.GetBytes(message).ToList());
+        args.AddRange(Encoding.ASCII.GetBytes(message));
       }
 
       _frameIn.Frame  = _unitTalrolorRS02.SendRecieveShortFrame(1, 48, args.ToArray());
@@ -321,12 +321,12 @@ namespace BridaRel.Remote.Sync
     /// </summary>
     public void ResetDevice() 
     {
-      _unitTalrolorRS02.SendSimpleCommand((byte)1, (byte)96, false);
+      _unitTalrolorRS02.SendSimpleCommand(1, 96, false);
     }
 
     public void ShutDownDevice()
     {
-      _unitTalrolorRS02.SendSimpleCommand((byte)1, (byte)97, false);
+      _unitTalrolorRS02.SendSimpleCommand(1, 97, false);
     }
 
     public void SetDeviceDateTime()

@@ -94,7 +94,7 @@ namespace BridaRel.Remote.Sync
       // Zero-fills the rest of the payload after the arguments so no stale bytes go out under the
       // CRC.
       for (int j = i; j < frameOut.PayloadCount; j++)
-          frameOut[PAYLOAD + j] = (byte)0;
+          frameOut[PAYLOAD + j] = 0;
 
       SendFrame(frameOut);
     }
@@ -125,8 +125,7 @@ namespace BridaRel.Remote.Sync
 
       SendFrame(frameOut);
 
-      byte[] theFrame = _talrolorCom.Recieve();
-      return theFrame;
+      return _talrolorCom.Recieve();
     }
 
     public byte[] SendRecieveShortFrame(byte FctId, byte SfctId, byte[] Args)
@@ -154,7 +153,7 @@ namespace BridaRel.Remote.Sync
       frameOut.SfctId = Args[2];
 
       // The caller's bytes keep their own indexes, so Args[3] lands on payload byte 0.
-      for (int i = 3; i < Args.Length; i++)
+      for (int i = PAYLOAD; i < Args.Length; i++)
           frameOut[i] = Args[i];
 
       for (int i = Args.Length; i < frameOut.PayloadCount; i++)

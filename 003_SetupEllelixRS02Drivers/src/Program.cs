@@ -16,7 +16,7 @@ namespace SetupEllelixRS02Drivers {
                 "/SW /SA /PATH \"" + System.IO.Path.Combine(curDir, driverDir) + "\"");
             processStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             // Does not wait for the installer to finish.
-            Process dpin = Process.Start(processStartInfo);
+            Process.Start(processStartInfo);
         }
     }
 }
