@@ -22,5 +22,5 @@ mono stubs/RS02Remote/$BIN/RS02Remote.exe "$RUN/B" "$SERIAL" "first record" "sec
 echo "USB\\VID_23FA&PID_1005\\1|RS02 Remote (A)|$RUN/A" > "$RUN/Win32_SerialPort.txt"
 rm -f "$RUN/service.lock"
 (until (echo > /dev/tcp/127.0.0.1/8733) 2>/dev/null; do sleep 0.5; done
- cd "$RUN" && LD_PRELOAD="$OLDPWD/stubs/ptyshim.so" exec mono-service -d:"$RUN" -l:"$RUN/service.lock" --debug "$OLDPWD/002_BridaRelSyncService/src/$BIN/BridaRel.SyncService.exe") &
+ cd "$RUN" && LD_PRELOAD="$OLDPWD/stubs/ptyshim.so" exec mono-service -d:"$RUN" -l:"$RUN/service.lock" --debug "$OLDPWD/src/BridaRel.SyncService/$BIN/BridaRel.SyncService.exe") &
 mono stubs/SyncServer/$BIN/SyncServer.exe "$RUN/data"
