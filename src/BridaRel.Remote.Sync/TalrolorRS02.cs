@@ -151,8 +151,6 @@ namespace BridaRel.Remote.Sync
 
     public string GetDeviceSerialNumber()
     {
-      string serialNumber = string.Empty;
-
       _frameIn.Frame = _unitTalrolorRS02.SendRecieveShortFrame(1, 64, null);
 
       CheckRxPSRxFS(_frameIn, "Error GetDeviceSerialNumber");
@@ -161,8 +159,7 @@ namespace BridaRel.Remote.Sync
       // terminator must appear before index 255.
       byte i = 3;
       while (_frameIn.Frame[i] != 0) i++;
-      serialNumber = Encoding.ASCII.GetString(_frameIn.Frame, 3, i - 3);
-      return serialNumber;
+      return Encoding.ASCII.GetString(_frameIn.Frame, 3, i - 3);
     }
 
 
